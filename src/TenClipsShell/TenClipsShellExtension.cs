@@ -145,7 +145,8 @@ namespace TenClipsShell
 				// Only the first dropped item's parent chain drives the "In ..." entries, even
 				// when the clipboard holds items from several folders.
 				var firstFile = Clipboard.GetFileDropList()[0];
-				var dirName = Path.GetDirectoryName(firstFile);
+				//  The walk below splits on backslashes; Mono hands back '/' separators.
+				var dirName = Path.GetDirectoryName(firstFile)?.Replace(Path.DirectorySeparatorChar, '\\');
 
 				if (dirName != null)
 				{
