@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -116,6 +118,30 @@ namespace TenClipsShell.Tests
 			Assert.Null(Host.Click(Host.Find(Host.Menu(target), "Paste directories only")));
 			Assert.True(Directory.Exists(Path.Combine(target, "a", "b")));
 			Assert.Empty(Directory.GetFiles(target, "*", SearchOption.AllDirectories));
+		}
+
+		[Fact]
+		public void LockFileHandsPathToMainWindow()
+		{
+			var file = NewFile("lock.txt", new byte[] { 65 });
+			var main = Path.Combine(Path.GetDirectoryName(typeof(TenClipsShellExtension).Assembly.Location), "tenclips-main");
+			Environment.SetEnvironmentVariable("TMPDIR", _folder);
+			try
+			{
+				Assert.Equal("TenClips not running or not found.", Host.Click(Host.Find(Host.Menu("", file), "Lock file (unlock using TenClips)")));
+
+				using (var window = Process.Start(new ProcessStartInfo(main) { UseShellExecute = false, RedirectStandardOutput = true }))
+				{
+					window.StandardOutput.ReadLine();
+					Assert.Equal("File locked.", Host.Click(Host.Find(Host.Menu("", file), "Lock file (unlock using TenClips)")));
+					Assert.Equal(file, window.StandardOutput.ReadLine());
+					window.Kill();
+				}
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TMPDIR", null);
+			}
 		}
 	}
 }

@@ -486,7 +486,7 @@ namespace TenClipsShell
 					cds.lpData = Marshal.StringToHGlobalUni(path);
 					// Byte count includes the terminating null. For example, "C:\a.txt" gives (8 +
 					// 1) * 2 = 18 bytes with 2-byte characters.
-					cds.cbData = (path.Length + 1) * Marshal.SystemDefaultCharSize;
+					cds.cbData = (path.Length + 1) * sizeof(char);
 
 					// Send it  
 					IntPtr retVal;
