@@ -66,7 +66,6 @@ namespace TenClips
 				}
 			}
 
-			HasByteOrderMark = false;
 			try
 			{
 				new UTF8Encoding(false, true).GetString(data);
