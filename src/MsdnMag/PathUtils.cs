@@ -22,7 +22,7 @@ namespace MsdnMag
 		/// <summary>
 		/// the item's name relative to its parent, for the address bar
 		/// </summary>
-		SIGDN_PARENTRELATIVEFORADDRESSBAR = 0x8001c001,
+		SIGDN_PARENTRELATIVEFORADDRESSBAR = 0x8007c001,
 
 		/// <summary>
 		/// the item's parsing name relative to the desktop
