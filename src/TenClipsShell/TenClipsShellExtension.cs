@@ -73,18 +73,18 @@ namespace TenClipsShell
 					Text = "Paste clipboard to text file"
 				};
 
-				var itemLockFileClipboard = new ToolStripMenuItem
+				var itemLockFile = new ToolStripMenuItem
 				{
 					Text = "Lock file (unlock using TenClips)"
 				};
-				itemLockFileClipboard.Click += (sender, args) => LockFile(); ;
+				itemLockFile.Click += (sender, args) => LockFile(); ;
 
 				//  Create menu items to add to the menu.
 				menu.Items.AddRange(new ToolStripItem[]
 					{
 						itemCopyTxtFileToClipboard,
 						itemPasteClipToTxtFile,
-						itemLockFileClipboard
+						itemLockFile
 					});
 
 				var itemPasteClipToTxtFileOverwrite = new ToolStripMenuItem
