@@ -166,22 +166,22 @@ namespace TenClipsShell
 					// Offers at most 10 ancestor levels besides "Here".
 					var n = 10;
 
-					var arrow = "";
+					var relativePath = "";
 
 					// Walks up one folder per pass and never offers the drive itself. For example,
 					// "C:\a\b" yields "In .\b\" (FolderPath\b), then "In .\a\b\" (FolderPath\a\b),
 					// then stops at "C:".
 					while (n-- > 0 && dirName.LastIndexOf('\\') > 0) // stop at top-level
 					{
-						arrow = @"\" + dirName.Substring(dirName.LastIndexOf('\\') + 1) + arrow;
+						relativePath = @"\" + dirName.Substring(dirName.LastIndexOf('\\') + 1) + relativePath;
 
 						var itemPasteFilesInHere = new ToolStripMenuItem
 						{
-							Text = "In ." + arrow + @"\"
+							Text = "In ." + relativePath + @"\"
 						};
 						// The leading backslash is stripped because Path.Combine returns a rooted
 						// second argument unchanged, which would drop FolderPath.
-						var pastepath2 = Path.Combine(FolderPath, arrow.Substring(1));
+						var pastepath2 = Path.Combine(FolderPath, relativePath.Substring(1));
 						// pastepath2 is declared inside the loop, so each handler captures its own
 						// path rather than the last one.
 						itemPasteFilesInHere.Click += (sender, args) => PasteFilesIn(pastepath2);
