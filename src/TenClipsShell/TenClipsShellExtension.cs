@@ -66,7 +66,7 @@ namespace TenClipsShell
 				{
 					Text = "Copy text file to clipboard"
 				};
-				itemCopyTxtFileToClipboard.Click += (sender, args) => FileToClip(); ;
+				itemCopyTxtFileToClipboard.Click += (sender, args) => FileToClip();
 
 				var itemPasteClipToTxtFile = new ToolStripMenuItem
 				{
@@ -77,7 +77,7 @@ namespace TenClipsShell
 				{
 					Text = "Lock file (unlock using TenClips)"
 				};
-				itemLockFile.Click += (sender, args) => LockFile(); ;
+				itemLockFile.Click += (sender, args) => LockFile();
 
 				//  Create menu items to add to the menu.
 				menu.Items.AddRange(new ToolStripItem[]
