@@ -482,7 +482,7 @@ namespace TenClipsShell
 				{
 					// Fill the struct  
 					NativeMethods.COPYDATASTRUCT cds;
-					cds.dwData = (IntPtr)1;
+					cds.dwData = 1;
 					cds.lpData = Marshal.StringToHGlobalUni(path);
 					// Byte count includes the terminating null. For example, "C:\a.txt" gives (8 +
 					// 1) * 2 = 18 bytes with 2-byte characters.
