@@ -368,19 +368,19 @@ namespace TenClipsShell
 				try
 				{
 
-					var enc2 = new TenClips.FileEncoding();
+					var detector = new TenClips.FileEncoding();
 					// The detection stream is closed before the write below reopens the file.
 					using (var fs = new FileStream(path, FileMode.Open))
 					{
-						enc2.Detect(fs);
+						detector.Detect(fs);
 					}
-					enc = enc2.Complete();
+					enc = detector.Complete();
 					if (enc == null) enc = Encoding.UTF8;
 
 					//  Encoding.UTF8 writes a BOM
 					//	We'll decide to not use BOM unless one was detected
 
-					else if (enc.Equals(Encoding.UTF8) && (enc2.HasByteOrderMark == false))
+					else if (enc.Equals(Encoding.UTF8) && (detector.HasByteOrderMark == false))
 						enc = new UTF8Encoding(false, false);
 
 				} catch { }
